@@ -69,7 +69,7 @@ namespace Torritix.TechHub.Plugins
         /// Constructor. A BiosIqCollectorPlugin must be constructed with an Agent to support logging.
         /// </summary>
         /// <param name="agent">The Agent to own this plugin.</param>
-        public BiosIqCollectorPlugin(IAgent agent) : base(LogId)
+        public BiosIqCollectorPlugin(IAgent agent) : base(LogId, agent)
         {
             _log.Trace($"BiosIqCollectorPlugin constructor");
 

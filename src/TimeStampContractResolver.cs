@@ -25,7 +25,7 @@ namespace Torritix.TechHub.Plugins
             /// <param name="existingValue">Pre-existing value of the object.</param>
             /// <param name="serializer">Newtonsoft serializer object.</param>
             /// <returns>C# Datetime value that was parssed.</returns>
-            public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
+            public override object? ReadJson(JsonReader reader, System.Type objectType, object? existingValue, JsonSerializer serializer)
             {
                 // The parsed time is marked UTC without converting it, because
                 // Timestamp.FromDateTime accepts only UTC values. For example,
