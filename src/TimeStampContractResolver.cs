@@ -42,9 +42,10 @@ namespace Torritix.TechHub.Plugins
             /// <param name="serializer">The Newtonsoft.Json serializer.</param>
             public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
             {
-                // Timestamp.ToString writes the protobuf JSON form, an RFC 3339 UTC string ending
-                // in Z, which DateTime.Parse can read back on the way in.
-                writer.WriteValue(((Timestamp)value!).ToString());
+                // The Timestamp is written as its UTC DateTime, which Newtonsoft.Json writes as a
+                // plain ISO 8601 string ending in Z, such as "2024-01-01T10:00:00Z", that ReadJson
+                // reads back.
+                writer.WriteValue(((Timestamp)value!).ToDateTime());
             }
         }
         /// <summary>
