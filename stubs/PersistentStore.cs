@@ -13,9 +13,9 @@ namespace Torritix.TechHub.Common.Utilities.Helpers
     public class PersistentStore(Log log)
     {
         /// <summary>
-        /// The folder that holds one file a key.
+        /// The folder that holds one file a key: one folder for each host program.
         /// </summary>
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "TorritixAgentStore");
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "TorritixAgentStore", AppDomain.CurrentDomain.FriendlyName);
 
         /// <summary>
         /// Reads the value kept under a key.
