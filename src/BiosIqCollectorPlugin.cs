@@ -80,16 +80,15 @@ namespace Torritix.TechHub.Plugins
             {
                 var cps = _agent.PluginManager.FindPluginsByType<ICommonPlatformServices>(PluginResolution.First).FirstOrDefault();
 
-                // Lazy caches a thrown exception under its default thread-safety mode, so if the
-                // services plug-in is missing on first use, every later collection on this
-                // instance rethrows the same exception.
+                // Lazy does not cache a thrown exception in PublicationOnly mode, so a collection
+                // that runs once the services plug-in is loaded builds the retriever then.
                 if (cps == null)
                 {
                     throw new UnavailablePluginDependencyException("CollectData is not ready - the CPS cannot be resolved.");
                 }
 
                 return new BiosIqRetriever(_log, cps);
-            });
+            }, LazyThreadSafetyMode.PublicationOnly);
 
             // The persistent store is created eagerly because the last collection time is read on
             // every preboot collection.
@@ -120,8 +119,12 @@ namespace Torritix.TechHub.Plugins
                 return new List<CollectionDatatypeItem<BiosIqGenericEvent>>();
             }
 
-            // "Save" last collection time into Registry
-            _dateTimePersistentStore.SetTimeInfo(RegistryKeyName, DateTime.UtcNow);
+            // "Save" last collection time into Registry, only when every fetched event is returned,
+            // so events left out by an item id are fetched again on the next run
+            if (datas == null || itemId.IsAll)
+            {
+                _dateTimePersistentStore.SetTimeInfo(RegistryKeyName, DateTime.UtcNow);
+            }
 
             // Nothing found and nothing collected
             if (datas == null)
@@ -151,8 +154,8 @@ namespace Torritix.TechHub.Plugins
             // callers can tell "no such item" apart from "nothing collected".
             if (!output.Any())
             {
-                // This throw comes after the timestamp is saved, so the events fetched by this
-                // call are not requested again on the next run even though none were returned.
+                // The timestamp is not saved for an item id, so the events fetched by this call are
+                // requested again on the next run.
                 throw new ArgumentOutOfRangeException("itemId", $"This itemId {itemId} does not exist");
             }
 

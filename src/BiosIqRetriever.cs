@@ -69,7 +69,7 @@ namespace Torritix.TechHub.Plugins
         {
             var collectionTime = DateTimeOffset.UtcNow;
             return Read(PrebootScenario, typeof(BiosIqGenericEvent))?.Cast<BiosIqGenericEvent>()
-                .Where(a => lastCollectionTime == null || a.EventTime.ToDateTime() > lastCollectionTime)
+                .Where(a => lastCollectionTime == null || a.EventTime?.ToDateTime() > lastCollectionTime)
                 .Select(a => new BiosIqEx { InstanceId = a.ScenarioId, CollectionTime = collectionTime, Data = a }).ToList();
         }
 

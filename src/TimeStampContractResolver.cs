@@ -30,8 +30,14 @@ namespace Torritix.TechHub.Plugins
                 // The parsed time is marked UTC without converting it, because
                 // Timestamp.FromDateTime accepts only UTC values. For example,
                 // "2024-01-01T10:00:00" becomes 10:00 UTC even if the text meant local time. A
-                // null token value throws here.
-                return Timestamp.FromDateTime(DateTime.SpecifyKind(DateTime.Parse(reader.Value!.ToString()!), DateTimeKind.Utc));
+                // time that the reader has already parsed is taken as it is, keeping its fraction of
+                // a second; a null token value gives null.
+                if (reader.TokenType == JsonToken.Null)
+                {
+                    return null;
+                }
+
+                return Timestamp.FromDateTime(DateTime.SpecifyKind(reader.Value is DateTime time ? time : DateTime.Parse(reader.Value!.ToString()!), DateTimeKind.Utc));
             }
 
             /// <summary>

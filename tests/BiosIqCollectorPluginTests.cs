@@ -36,7 +36,7 @@ namespace Torritix.TechHub.Plugins.Tests
             Write(Preboot, Events(("A", now.AddHours(1)), ("B", now.AddHours(2))));
             Assert.Equal(new[] { "A", "B" }, Collect(CollectPreboot, ItemId.All).Select(a => (string)a.Id.ToString()));
 
-            Write(Preboot, Events(("A", now.AddHours(-1)), ("B", now.AddHours(2))));
+            Write(Preboot, Events(("A", now.AddHours(-1)), ("B", now.AddHours(2))).Replace("[", "[{ \"scenarioId\": \"NoTime\" },"));
             var item = Assert.Single(Collect(CollectPreboot, ItemId.All));
             Assert.Equal("B", ((BiosIqGenericEvent)item.Data).ScenarioId);
         }
@@ -93,11 +93,15 @@ namespace Torritix.TechHub.Plugins.Tests
         [Fact]
         public void EventsSharingOneScenarioIdComeBackTogether()
         {
-            var later = DateTime.UtcNow.AddHours(1);
-            Write(Preboot, Events(("A", later), ("B", later), ("A", later.AddMinutes(1))));
+            Collect(CollectPreboot, ItemId.All);
+            var earlier = DateTime.UtcNow;
+            Write(Preboot, Events(("A", earlier), ("B", earlier), ("A", earlier.AddMinutes(1))));
             var items = Collect(CollectPreboot, new ItemId("A"));
             Assert.Equal(2, items.Count);
             Assert.All(items, a => Assert.Equal("A", ((BiosIqGenericEvent)a.Data).ScenarioId));
+
+            // The event left out by the item id comes with the next collection.
+            Assert.Equal(3, Collect(CollectPreboot, ItemId.All).Count);
         }
 
         [Fact]
@@ -110,8 +114,13 @@ namespace Torritix.TechHub.Plugins.Tests
         [Fact]
         public void MissingPlatformServicesThrowUnavailablePluginDependency()
         {
-            _plugin = new BiosIqCollectorPlugin(new Agent());
+            var plugins = new object[1];
+            _plugin = new BiosIqCollectorPlugin(new Agent(plugins));
             Assert.Throws<UnavailablePluginDependencyException>(() => Collect("CollectEcMmioBiosIqPlxStatus", ItemId.All));
+
+            // Once the services plug-in is loaded, the same plug-in collects.
+            plugins[0] = new CommonPlatformServicesPlugin(_folder);
+            Assert.Empty(Collect("CollectEcMmioBiosIqPlxStatus", ItemId.All));
         }
 
         private static string Events(params (string Id, DateTime Time)[] events) =>
